@@ -34,8 +34,18 @@ namespace AutoDiscoverWeb.Tests
             start.EnvironmentVariables["PORT"] = port.ToString();
             start.EnvironmentVariables["RUN_DIR"] = RunDir;
             server = Process.Start(start);
-            for (int i = 0; i < 100 && new Browser(this).Get("/Express.aspx").StatusCode != HttpStatusCode.Found; i++)
+            for (int i = 0; i < 100; i++)
             {
+                try
+                {
+                    if (new Browser(this).Get("/Express.aspx").StatusCode == HttpStatusCode.Found)
+                    {
+                        break;
+                    }
+                }
+                catch (AggregateException)
+                {
+                }
                 Thread.Sleep(300);
             }
         }
