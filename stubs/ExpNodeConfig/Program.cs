@@ -57,7 +57,7 @@ namespace ExpNodeConfig
             HashSet<string> taken = new HashSet<string>();
             foreach (JToken dev in devList)
             {
-                if (!networkPortKeys.ContainsKey((string)dev["devType"]))
+                if ((string)dev["devType"] == "ADAM2000" || (string)dev["devType"] == "ADAM4000")
                 {
                     taken.Add(((string)dev["addr"]).Substring(3));
                 }
