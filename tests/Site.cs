@@ -7,6 +7,10 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Xunit;
+
+//one site at a time: the database test sets the process's environment, which Mono doesn't guard against other threads
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AutoDiscoverWeb.Tests
 {
