@@ -53,6 +53,9 @@ namespace AutoDiscoverWeb
             DEVICE_SUSI = 6,
         } ;
 
+        //agent runs started on their own threads
+        private List<Thread> scanThreads = new List<Thread>();
+
         //run discover agent for each device type
         private void DiscoverFunction(string path, bool serialPort, bool snmp)
         {
@@ -82,6 +85,12 @@ namespace AutoDiscoverWeb
                 ShellExecute(false, path, AUTODISCOVER_AGENT, "0 " + ADAM2K_PARA_NAME + " " + ADAM2K_DEV_LIST_NAME);
                 ShellExecute(false, path, AUTODISCOVER_AGENT, "0 " + ADAM4K_PARA_NAME + " " + ADAM4K_DEV_LIST_NAME);
             }
+
+            //wait for the agent runs on threads before their device lists are read
+            foreach (Thread scanThread in scanThreads)
+            {
+                scanThread.Join();
+            }
         }
             
 
@@ -94,6 +103,7 @@ namespace AutoDiscoverWeb
             {
                 t1 = new Thread(() => ShellExecuteFunction(workingDir, binary, args));
                 t1.Start();
+                scanThreads.Add(t1);
             }
             else
             {

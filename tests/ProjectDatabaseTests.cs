@@ -84,18 +84,13 @@ namespace AutoDiscoverWeb.Tests
 
             WAdbAccess db = new WAdbAccess();
             db.init();
+            Assert.Equal(0, db.GetProjID("Other"));
             Assert.Equal(4, db.GetProjID("Express"));
+            Assert.Equal(0, db.GetNodeID(4, "Other"));
             Assert.Equal(6, db.GetNodeID(4, "SCADA"));
             Assert.True(db.IsPortExist(6, 3));
-            db.close();
-            db.init();
-            Assert.Equal(0, db.GetNodeID(4, "Other"));
-            db.close();
-            db.init();
             Assert.False(db.IsPortExist(6, 4));
-            db.close();
-            db.init();
-            Assert.Equal(0, db.GetProjID("Other"));
+            Assert.Equal(4, db.GetProjID("Express"));
             db.close();
         }
     }

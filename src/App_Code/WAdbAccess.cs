@@ -72,6 +72,7 @@ namespace AutoDiscoverWeb.App_Code
                 reader.Close();
                 return projId;
             }
+            reader.Close();
             return 0;
         }
 
@@ -91,6 +92,7 @@ namespace AutoDiscoverWeb.App_Code
                 reader.Close();
                 return nodeId;
             }
+            reader.Close();
             return 0;
         }
 
@@ -105,8 +107,10 @@ namespace AutoDiscoverWeb.App_Code
             OleDbDataReader reader = sqlcommand.ExecuteReader();
             if (reader.HasRows)
             {
+                reader.Close();
                 return true;
             }
+            reader.Close();
             return false;
         }
     }
