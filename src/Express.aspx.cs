@@ -76,7 +76,7 @@ namespace AutoDiscoverWeb
             if (snmp)
             {
                 ShellExecute(true, path, AUTODISCOVER_AGENT, "0 " + SNMP_PARA_NAME + " " + SNMP_DEV_LIST_NAME);
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
                 ShellExecute(false, path, AUTODISCOVER_AGENT, "0 " + EKI_PARA_NAME + " " + EKI_DEV_LIST_NAME);
             }
                 
@@ -178,7 +178,7 @@ namespace AutoDiscoverWeb
             //store page info into session
             for (int i = 0; i < Request.Form.Count; i++)
             {
-                Session[Request.Form.GetKey(i)] = Request.Form[i].ToString();
+                Session[Request.Form.GetKey(i)] = Request.Form[i];
             }
 
             //user login check
@@ -194,7 +194,7 @@ namespace AutoDiscoverWeb
             WebAccessNodePath += "\\";
 
             AspVCObjMsg_Home = gAspVCObjMsg.getMsg(303);
-            AspVCObjMsg_DeviceList = gAspVCObjMsg.getMsg(2044); ;
+            AspVCObjMsg_DeviceList = gAspVCObjMsg.getMsg(2044);
             AspVCObjMsg_DeviceType = gAspVCObjMsg.getMsg(550);
             AspVCObjMsg_DeviceName = gAspVCObjMsg.getMsg(557);
             AspVCObjMsg_UnitNumber = gAspVCObjMsg.getMsg(558);
@@ -444,7 +444,7 @@ namespace AutoDiscoverWeb
 
                 if (!executed)
                 {
-                    var parser = new IniParser.FileIniDataParser();
+                    var parser = new FileIniDataParser();
                     IniData data = parser.LoadFile(WebAccessNodePath + PORT_INI_FILE_NAME);
                     data.Sections.RemoveSection(projNameTextBox.Text + "_" + nodeNameTextBox.Text);
                     parser.SaveFile(WebAccessNodePath + PORT_INI_FILE_NAME, data);
@@ -469,7 +469,7 @@ namespace AutoDiscoverWeb
 
                         //conflict check
                         bool confilctPort = false;
-                        var expNodeComParser = new IniParser.FileIniDataParser();
+                        var expNodeComParser = new FileIniDataParser();
                         if (File.Exists(WebAccessNodePath + PORT_INI_FILE_NAME))
                         {
                             IniData expNodeComData = expNodeComParser.LoadFile(WebAccessNodePath + PORT_INI_FILE_NAME);
