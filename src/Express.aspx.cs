@@ -468,7 +468,7 @@ namespace AutoDiscoverWeb
                         serialPort.Open();
 
                         //conflict check
-                        bool confilctPort = false;
+                        bool conflictPort = false;
                         var expNodeComParser = new FileIniDataParser();
                         if (File.Exists(WebAccessNodePath + PORT_INI_FILE_NAME))
                         {
@@ -479,27 +479,27 @@ namespace AutoDiscoverWeb
                             {
                                 if (expNodeComData[sectionName][ADAM6K_PARA_NAME] != null && com.Substring(3) == expNodeComData[sectionName][ADAM6K_PARA_NAME])
                                 {
-                                    confilctPort = true;                                    
+                                    conflictPort = true;                                    
                                 }
 
                                 if (expNodeComData[sectionName]["DiagAnyWhere"] != null && com.Substring(3) == expNodeComData[sectionName]["DiagAnyWhere"])
                                 {
-                                    confilctPort = true;
+                                    conflictPort = true;
                                 }
 
                                 if (expNodeComData[sectionName][EKI_PARA_NAME] != null && com.Substring(3) == expNodeComData[sectionName][EKI_PARA_NAME])
                                 {
-                                    confilctPort = true;
+                                    conflictPort = true;
                                 }
 
                                 if (expNodeComData[sectionName][SNMP_PARA_NAME] != null && com.Substring(3) == expNodeComData[sectionName][SNMP_PARA_NAME])
                                 {
-                                    confilctPort = true;
+                                    conflictPort = true;
                                 }
                             }
                         }
 
-                        if (confilctPort == true)
+                        if (conflictPort == true)
                         {
                             ComListGridString += "{comPort:\"" + com + "\", state:\"" + AspVCObjMsg_Conflict + "\"},";
                         }
